@@ -1,0 +1,20 @@
+using Android.Gms.Ads;
+using System.Runtime.CompilerServices;
+
+namespace MegaDownloaderAdvanced.Ads
+{
+    internal class InterstitialAdListener : AdListener
+    {
+        private InterstitialAd interstitialAd;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void OnAdLoaded()
+        {
+            base.OnAdLoaded();
+            if (interstitialAd.IsLoaded)
+            {
+                interstitialAd.Show();
+            }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace Megaget
+{
+	public delegate void LinkEvent(string link, LinkInfo status);
+	public enum GlobalState
+	{
+		Inactive,
+		Waiting,
+		Downloading,
+		Captcha,
+		Indeterminate
+	}
+	public delegate void ListSizeChanged(int newSize);
+	public enum MoveDirection
+	{
+		Up,Down,First,Last
+	}
+}
