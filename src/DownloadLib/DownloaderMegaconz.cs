@@ -7,6 +7,7 @@ using System.ComponentModel;
 using Megaget;
 using DownloadCommon;
 using DownloadHelpers;
+using MegaDownloaderAdvanced.MegaApi;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 
@@ -22,6 +23,11 @@ namespace DownloadLib
         private string m_key;
 
         public static event LinkEvent OnLinkVerified;
+
+        public DownloaderMegaconz(LinkInfo linkInfo, bool enabled)
+            : base(linkInfo, enabled)
+        {
+        }
         
         public override string GetTOSLink()
         {
@@ -116,8 +122,8 @@ namespace DownloadLib
                 if (m_fileName.Length == 0)
                 {
                     li = CheckLinkFast(m_url);
-                    FileName = li.m_fileName;
-                    DownloadLength = li.m_length;
+                    FileName = li.filename;
+                    DownloadLength = li.Size;
                     m_UpdateListItem();
                 }
 
@@ -133,13 +139,13 @@ namespace DownloadLib
                 string folderHandle = DownloaderHelper.MatchFirst(m_url, @"#F![a-zA-Z0-9_-]+![a-zA-Z0-9_-]+!([a-zA-Z0-9_-]+)");
                 if (folderHandle.Length > 0)
                 {
-                    var liks = MetalinksMegaconz.GetLinkInfos(m_url);
+                    var liks = MetalinksMegaconz.ParseEntries(m_url);
 
-                    foreach (MetalinkFile li2 in liks)
+                    foreach (MetalinkEntry li2 in liks)
                     {
-                        if (li2.m_handle == folderHandle)
+                        if (li2.Handle == folderHandle)
                         {
-                            m_key = li2.m_key;
+                            m_key = li2.Key;
                             basePath = PostData(this.m_wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref CS).ToString(), "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"n\":\"" + folderHandle + "\"}]");
                             break;
                         }
@@ -257,7 +263,7 @@ namespace DownloadLib
                 FileStream fs = new FileStream(p, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
                 try
                 {
-                    AESCRYPT aes = new AESCRYPT(aesKey, iv);
+                    AesCtrCipher aes = new AesCtrCipher(aesKey, iv);
 
                     int c;
                     var buf = new byte[1024 * 128];
@@ -276,7 +282,7 @@ namespace DownloadLib
                                 buf = temp;
                             }
 
-                            var outBuf = aes.CRYPTO__AES_ctr_crypt_xor(buf);
+                            var outBuf = aes.Transform(buf);
                             fs.Seek(pos2, SeekOrigin.Begin);
                             fs.Write(outBuf, 0, outBuf.Length);
                             fs.Seek(pos3, SeekOrigin.Begin);
@@ -321,48 +327,48 @@ namespace DownloadLib
         private static LinkInfo CheckFolderLink(string url)
         {
             LinkInfo li = new LinkInfo();
-            li.m_hoster = "MEGA";
-            li.m_linkType = Links.LinkStatus.Offline;
-            li.m_url = url;
+            li.Hoster = "MEGA";
+            li.Status = FileStatus.Offline;
+            li.Link = url;
 
             string handle = DownloaderHelper.MatchFirst(url, @"#F![a-zA-Z0-9_-]+![a-zA-Z0-9_-]+!([a-zA-Z0-9_-]+)");
 
-            List<MetalinkFile> files;
+            List<MetalinkEntry> files;
             try
             {
-                files = MetalinksMegaconz.GetLinkInfos(url);
+                files = MetalinksMegaconz.ParseEntries(url);
             }
             catch
             {
                 try
                 {
                     Thread.Sleep(300);
-                    files = MetalinksMegaconz.GetLinkInfos(url);
+                    files = MetalinksMegaconz.ParseEntries(url);
                 }
                 catch
                 {
                     try
                     {
                         Thread.Sleep(600);
-                        files = MetalinksMegaconz.GetLinkInfos(url);
+                        files = MetalinksMegaconz.ParseEntries(url);
                     }
                     catch
                     {
                         Thread.Sleep(900);
-                        files = MetalinksMegaconz.GetLinkInfos(url);
+                        files = MetalinksMegaconz.ParseEntries(url);
                     }
                 }
             }
 
-            foreach (MetalinkFile file in files)
+            foreach (MetalinkEntry file in files)
             {
-                if (file.m_handle == handle)
+                if (file.Handle == handle)
                 {
-                    li.m_fileName = file.m_name;
-                    li.m_length = ulong.Parse(file.m_size);
-                    li.m_linkType = Links.LinkStatus.Online;
-                    li.m_url = url;
-                    li.m_hoster = "MEGA";
+                    li.filename = file.Name;
+                    li.Size = ulong.Parse(file.Info);
+                    li.Status = FileStatus.Online;
+                    li.Link = url;
+                    li.Hoster = "MEGA";
                     return li;
                 }
             }
@@ -421,17 +427,17 @@ namespace DownloadLib
 
             if (name.Length == 0)
             {
-                li.m_hoster = "MEGA";
-                li.m_linkType = Links.LinkStatus.Offline;
-                li.m_url = url;
+                li.Hoster = "MEGA";
+                li.Status = FileStatus.Offline;
+                li.Link = url;
                 return li;
             }
 
-            li.m_fileName = name.Trim();
-            li.m_length = (ulong)FileSize.ConvertFileSize(size.Replace(",", "."));
-            li.m_linkType = Links.LinkStatus.Online;
-            li.m_url = url;
-            li.m_hoster = "MEGA";
+            li.filename = name.Trim();
+            li.Size = (ulong)FileSize.ConvertFileSize(size.Replace(",", "."));
+            li.Status = FileStatus.Online;
+            li.Link = url;
+            li.Hoster = "MEGA";
             return li;
         }
 
@@ -642,9 +648,9 @@ namespace DownloadLib
                 catch
                 {
                     Megaget.LinkInfo li = new Megaget.LinkInfo();
-                    li.m_hoster = "MEGA";
-                    li.m_linkType = Links.LinkStatus.Offline;
-                    li.m_url = e;
+                    li.Hoster = "MEGA";
+                    li.Status = FileStatus.Offline;
+                    li.Link = e;
 
                     links[e] = li;
                 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Java.Security.Interfaces;
 using System.Reflection;
 using HtmlAgilityPack;
 using System.Xml.Serialization;

@@ -14,4 +14,10 @@ namespace Megaget
 	{
 		Up,Down,First,Last
 	}
+	public enum FileStatus
+	{
+		Unknown,
+		Online,
+		Offline
+	}
 }

@@ -10,6 +10,13 @@ namespace Megaget
 
 		private object oldValue;
 
+		public PropertyEventArgs(string key, object oldValue, object newValue)
+		{
+			this.key = key;
+			this.oldValue = oldValue;
+			this.newValue = newValue;
+		}
+
 		public string Key
 		{
 			get
@@ -53,6 +60,11 @@ namespace Megaget
 		private string key;
 
 		private object value;
+
+		public PropertyDefaultArgs(string key)
+		{
+			this.key = key;
+		}
 
 		public string Key
 		{

@@ -8,6 +8,12 @@ namespace MegaDownloaderAdvanced.Ads
         private InterstitialAd interstitialAd;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public InterstitialAdListener(InterstitialAd interstitialAd)
+        {
+            this.interstitialAd = interstitialAd;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnAdLoaded()
         {
             base.OnAdLoaded();

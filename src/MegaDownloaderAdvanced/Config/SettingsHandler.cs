@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using MegaDownloaderAdvanced.Protection;
 using MegaDownloaderAdvanced.Runtime;
 using Megaget;
 
@@ -12,6 +13,14 @@ namespace MegaDownloaderAdvanced.Config
         public SettingsStore Store;
         private SettingsStore.PropertyChangedHandler unrestrictSettingChanged;
         private static Dictionary<string, int> defaultKeys;
+
+        [MethodImplAttribute(MethodImplOptions.NoInlining)]
+        private SettingsHandler()
+        {
+            Store = new SettingsStore();
+            Store.PropertyChanged += OnPropertyChanged;
+            Store.PropertyDefault += OnPropertyDefault;
+        }
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public static SettingsHandler Instance()
@@ -52,11 +61,11 @@ namespace MegaDownloaderAdvanced.Config
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         private void OnPropertyChanged(object sender, PropertyEventArgs args)
         {
-            if (args.Key == StringTable.Get(5276) || args.Key == StringTable.Get(5296) ||
-         args.Key == StringTable.Get(5324) || args.Key == StringTable.Get(5346) ||
-         args.Key == StringTable.Get(5368))
+            if (args.Key == StringDecryptor.GetString(5276) || args.Key == StringDecryptor.GetString(5296) ||
+         args.Key == StringDecryptor.GetString(5324) || args.Key == StringDecryptor.GetString(5346) ||
+         args.Key == StringDecryptor.GetString(5368))
                 ConnectionLimits.Apply();
-            if (args.Key == StringTable.Get(5390) || args.Key == StringTable.Get(5426))
+            if (args.Key == StringDecryptor.GetString(5390) || args.Key == StringDecryptor.GetString(5426))
             {
                 if (unrestrictSettingChanged != null)
                     unrestrictSettingChanged(this, args);
@@ -79,49 +88,49 @@ namespace MegaDownloaderAdvanced.Config
                 defaultKeys =
                     new Dictionary<string, int>(43)
                     {
-                        { StringTable.Get(5450), 0 },
-                        { StringTable.Get(5470), 1 },
-                        { StringTable.Get(5514), 2 },
-                        { StringTable.Get(130), 3 },
-                        { StringTable.Get(5560), 4 },
-                        { StringTable.Get(5580), 5 },
-                        { StringTable.Get(5616), 6 },
-                        { StringTable.Get(5658), 7 },
-                        { StringTable.Get(5390), 8 },
-                        { StringTable.Get(5426), 9 },
-                        { StringTable.Get(5714), 10 },
-                        { StringTable.Get(5746), 11 },
-                        { StringTable.Get(5788), 12 },
-                        { StringTable.Get(5820), 13 },
-                        { StringTable.Get(5838), 14 },
-                        { StringTable.Get(5860), 15 },
-                        { StringTable.Get(5892), 16 },
-                        { StringTable.Get(5930), 17 },
-                        { StringTable.Get(5960), 18 },
-                        { StringTable.Get(5996), 19 },
-                        { StringTable.Get(6026), 20 },
-                        { StringTable.Get(6056), 21 },
-                        { StringTable.Get(6094), 22 },
-                        { StringTable.Get(6124), 23 },
-                        { StringTable.Get(5276), 24 },
-                        { StringTable.Get(5296), 25 },
-                        { StringTable.Get(5324), 26 },
-                        { StringTable.Get(5346), 27 },
-                        { StringTable.Get(5368), 28 },
-                        { StringTable.Get(6150), 29 },
-                        { StringTable.Get(6178), 30 },
-                        { StringTable.Get(6214), 31 },
-                        { StringTable.Get(6252), 32 },
-                        { StringTable.Get(6270), 33 },
-                        { StringTable.Get(4956), 34 },
-                        { StringTable.Get(226), 35 },
-                        { StringTable.Get(6314), 36 },
-                        { StringTable.Get(6350), 37 },
-                        { StringTable.Get(6400), 38 },
-                        { StringTable.Get(6418), 39 },
-                        { StringTable.Get(6458), 40 },
-                        { StringTable.Get(6494), 41 },
-                        { StringTable.Get(6530), 42 }
+                        { StringDecryptor.GetString(5450), 0 },
+                        { StringDecryptor.GetString(5470), 1 },
+                        { StringDecryptor.GetString(5514), 2 },
+                        { StringDecryptor.GetString(130), 3 },
+                        { StringDecryptor.GetString(5560), 4 },
+                        { StringDecryptor.GetString(5580), 5 },
+                        { StringDecryptor.GetString(5616), 6 },
+                        { StringDecryptor.GetString(5658), 7 },
+                        { StringDecryptor.GetString(5390), 8 },
+                        { StringDecryptor.GetString(5426), 9 },
+                        { StringDecryptor.GetString(5714), 10 },
+                        { StringDecryptor.GetString(5746), 11 },
+                        { StringDecryptor.GetString(5788), 12 },
+                        { StringDecryptor.GetString(5820), 13 },
+                        { StringDecryptor.GetString(5838), 14 },
+                        { StringDecryptor.GetString(5860), 15 },
+                        { StringDecryptor.GetString(5892), 16 },
+                        { StringDecryptor.GetString(5930), 17 },
+                        { StringDecryptor.GetString(5960), 18 },
+                        { StringDecryptor.GetString(5996), 19 },
+                        { StringDecryptor.GetString(6026), 20 },
+                        { StringDecryptor.GetString(6056), 21 },
+                        { StringDecryptor.GetString(6094), 22 },
+                        { StringDecryptor.GetString(6124), 23 },
+                        { StringDecryptor.GetString(5276), 24 },
+                        { StringDecryptor.GetString(5296), 25 },
+                        { StringDecryptor.GetString(5324), 26 },
+                        { StringDecryptor.GetString(5346), 27 },
+                        { StringDecryptor.GetString(5368), 28 },
+                        { StringDecryptor.GetString(6150), 29 },
+                        { StringDecryptor.GetString(6178), 30 },
+                        { StringDecryptor.GetString(6214), 31 },
+                        { StringDecryptor.GetString(6252), 32 },
+                        { StringDecryptor.GetString(6270), 33 },
+                        { StringDecryptor.GetString(4956), 34 },
+                        { StringDecryptor.GetString(226), 35 },
+                        { StringDecryptor.GetString(6314), 36 },
+                        { StringDecryptor.GetString(6350), 37 },
+                        { StringDecryptor.GetString(6400), 38 },
+                        { StringDecryptor.GetString(6418), 39 },
+                        { StringDecryptor.GetString(6458), 40 },
+                        { StringDecryptor.GetString(6494), 41 },
+                        { StringDecryptor.GetString(6530), 42 }
                     };
             }
             int index;
@@ -192,7 +201,7 @@ namespace MegaDownloaderAdvanced.Config
                         args.Value = true;
                         return;
                     case 17:
-                        args.Value = Store.GetValue(StringTable.Get(130));
+                        args.Value = Store.GetValue(StringDecryptor.GetString(130));
                         return;
                     case 18:
                         args.Value = true;

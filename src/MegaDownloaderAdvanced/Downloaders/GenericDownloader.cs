@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Android.Content;
-using Android.App;
 using System.Security.Cryptography;
 using Megaget;
-using MobileHtmlAgilityPack;
 using MegaDownloaderAdvanced;
 using System.Runtime.CompilerServices;
 

@@ -1,5 +1,4 @@
 using Android.Content;
-using Android.Net;
 using System;
 
 namespace MegaDownloaderAdvanced.Helpers

@@ -10,6 +10,13 @@ namespace MegaDownloaderAdvanced.MegaApi
         private byte[] key;
         private byte[] nonce;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AesCtrCipher(byte[] key, byte[] nonce)
+        {
+            this.key = key;
+            this.nonce = nonce;
+        }
+
         // AES in counter mode: ECB-encrypted counter blocks XORed with the input
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] Transform(byte[] input)

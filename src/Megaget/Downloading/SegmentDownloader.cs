@@ -8,7 +8,6 @@ using Megaget;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using Android.Content;
-using Android.Runtime;
 using System.IO;
 
 namespace Megaget.Downloading {
@@ -33,6 +32,16 @@ namespace Megaget.Downloading {
 
 		public event AsyncCompletedEventHandler Completed;
 
+		public SegmentDownloader(WebClientEx webClient, HttpURLConnection connection, DownloadFileWriter fileWriter, long startPosition, long endPosition) {
+			this.webClient = webClient;
+			this.connection = connection;
+			this.fileWriter = fileWriter;
+			this.startPosition = startPosition;
+			this.endPosition = endPosition;
+			currentPosition = startPosition;
+			isConnected = true;
+		}
+
 		public long GetStartPosition() {
 			return startPosition;
 		}
@@ -56,11 +65,11 @@ namespace Megaget.Downloading {
 		private void SetRange(HttpURLConnection e, long from, long to) {
 			String text;
 			if (to > 0) {
-				text = String.Format(MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(4140), from, to);
+				text = String.Format(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4140), from, to);
 			} else {
-				text = String.Format(MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(4116), from);
+				text = String.Format(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4116), from);
 			}
-			e.SetRequestProperty(MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(4170), text);
+			e.SetRequestProperty(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4170), text);
 		}
 
 		public void Start() {
@@ -83,8 +92,8 @@ namespace Megaget.Downloading {
 				URL uRL = connection.URL;
 				connection = (HttpURLConnection) uRL.OpenConnection();
 				connection.InstanceFollowRedirects = true;
-				connection.RequestMethod = MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(4184);
-				connection.SetRequestProperty(MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(4194), MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(4218));
+				connection.RequestMethod = MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4184);
+				connection.SetRequestProperty(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4194), MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4218));
 				connection.ReadTimeout = 160000;
 				connection.ConnectTimeout = 160000;
 				ApplyHeaders(connection);
@@ -111,9 +120,9 @@ namespace Megaget.Downloading {
 		private void ReadResponse() {
 			try {
 				buffer = new byte[12288];
-				if (connection.HeaderFields[MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(4232)] != null && connection.HeaderFields[MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(4232)][0].ToLower().Contains(MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(1970))) {
+				if (connection.HeaderFields[MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4232)] != null && connection.HeaderFields[MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4232)][0].ToLower().Contains(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(1970))) {
 					connection.Disconnect();
-					Exception e = new Exception(MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(4260));
+					Exception e = new Exception(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4260));
 					OnError(e);
 					return;
 				}
@@ -155,7 +164,7 @@ namespace Megaget.Downloading {
 								if (read + currentPosition < startPosition + 90000L) {
 									currentPosition = startPosition;
 								}
-								Exception e3 = new Exception(MLKNELOMDAIJOFHGJKNIBPIGFGPJIJNGLMMD.KHNIFLNIDLNPAOKGCNKHBBBBGCFPAOAMJHDD.HIHJFADJBGLEEHIOPDCCBMNNECIJICLGJGHM(4316));
+								Exception e3 = new Exception(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4316));
 								OnError(e3);
 								return;
 							}
