@@ -19,7 +19,8 @@ namespace Megaget
 
         public string UploadStringEx(string url, string data)
         {
-            Headers.Add(CustomHeaders);
+            foreach (string key in CustomHeaders)
+                Headers[key] = CustomHeaders[key];
             return UploadString(url, "POST", data);
         }
 
