@@ -27,7 +27,7 @@ namespace Megaget
             {
                 var type = this.GetType();
                 System.Reflection.MethodInfo info = type.GetMethod("CancelSearch");
-                if (info != null)
+                if (info != null && info.GetBaseDefinition().DeclaringType != typeof(IDownloadSites))
                     info.Invoke(this, null);
             }
             catch { }
@@ -38,7 +38,7 @@ namespace Megaget
             {
                 var type = this.GetType();
                 System.Reflection.MethodInfo info = type.GetMethod("SyncCheckLinks");
-                if (info != null)
+                if (info != null && info.GetBaseDefinition().DeclaringType != typeof(IDownloadSites))
                     return info.Invoke(this, new Object[] { link }) as List<LinkInfo>;
             }
             catch { }
@@ -49,7 +49,7 @@ namespace Megaget
             try
             {
                 var type = this.GetType();
-                for (System.Reflection.MethodInfo info = type.GetMethod("GetDownloaderStatic"); info != null; info = type.GetMethod("GetDownloaderStatic"))
+                for (System.Reflection.MethodInfo info = type.GetMethod("GetDownloaderStatic"); info != null && info.GetBaseDefinition().DeclaringType != typeof(IDownloadSites); info = type.GetMethod("GetDownloaderStatic"))
                 {
                     Type x = (Type)info.Invoke(this, new Object[] { url });
                     return x;

@@ -37,7 +37,7 @@ namespace Megaget
         // Connects before it returns, then downloads on the thread pool and raises DownloadFileCompleted.
         public void DownloadFileAsyncEx(Uri address, long offset, string path)
         {
-            HttpURLConnection connection = new URL(address.AbsoluteUri).OpenConnection();
+            HttpURLConnection connection = (HttpURLConnection)new URL(address.AbsoluteUri).OpenConnection();
             foreach (string key in CustomHeaders)
                 connection.SetRequestProperty(key, CustomHeaders[key]);
             if (offset > 0)
@@ -46,7 +46,8 @@ namespace Megaget
             m_responseCode = connection.ResponseCode;
             m_responseHeaders = new WebHeaderCollection();
             foreach (string key in connection.HeaderFields.Keys)
-                m_responseHeaders.Add(key, connection.HeaderFields[key][0]);
+                if (key != null)
+                    m_responseHeaders.Add(key, connection.HeaderFields[key][0]);
 
             DownloadFileWriter writer = new DownloadFileWriter(path, offset + connection.ContentLength);
             m_segment = new SegmentDownloader(this, connection, writer, offset, offset + connection.ContentLength - 1);

@@ -67,7 +67,7 @@ namespace Java.Net
 			m_spec = spec;
 		}
 
-		public HttpURLConnection OpenConnection()
+		public URLConnection OpenConnection()
 		{
 			return new HttpURLConnection(this);
 		}
@@ -92,7 +92,11 @@ namespace Java.Net
 		}
 	}
 
-	public class HttpURLConnection
+	public abstract class URLConnection
+	{
+	}
+
+	public class HttpURLConnection : URLConnection
 	{
 		private readonly Dictionary<string, string> m_properties = new Dictionary<string, string>();
 		private HttpWebResponse m_response;

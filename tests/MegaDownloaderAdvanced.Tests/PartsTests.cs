@@ -28,6 +28,28 @@ namespace MegaDownloaderAdvanced.Tests
             }
         }
 
+        private class PlainSites : IDownloadSites
+        {
+            public override event LinkEvent OnLinkDetected { add { } remove { } }
+            public override event LinkEvent OnLinkVerified { add { } remove { } }
+            public override void CheckLinks(string link, bool verify) { }
+            public override bool PredetectLinks(string link) { return false; }
+            public override Downloader GetDownloaderFor(LinkInfo info, bool secure) { return null; }
+            public override List<string> DecodeContainer(string name, ref string error) { return null; }
+            public override System.Xml.XmlDocument LoadSites() { return null; }
+        }
+
+        [Fact]
+        public void SiteWithoutItsOwnSearchMethodsAnswersNothing()
+        {
+            PlainSites sites = new PlainSites();
+
+            sites.CancelSearch();
+
+            Assert.Null(sites.SyncCheckLinks("http://example.com/file.bin"));
+            Assert.Null(sites.GetDownloaderStatic("http://example.com/file.bin"));
+        }
+
         [Fact]
         public void EveryKeyHasItsDefault()
         {
