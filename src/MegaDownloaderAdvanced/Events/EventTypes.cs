@@ -15,12 +15,12 @@ namespace MegaDownloaderAdvanced.Events
 		Interchangeables
 	}
 	internal delegate void DownloadStringCompletedHandler(object sender, Megaget.MyDownloadStringCompletedEventArgs e);
-	internal delegate void NotifyEventHandler(object sender, GOKIDLOMIBFAIBLCMJGOPJABAJLKIJAAFPBL e);
-	internal delegate void UpdateEventHandler(object sender, LNBKPPLBPOIIKGHMPNBOFGHGAFIKNBIGLGGF e);
-	internal class GOKIDLOMIBFAIBLCMJGOPJABAJLKIJAAFPBL : System.EventArgs
+	internal delegate void NotifyEventHandler(object sender, NotifyEventArgs e);
+	internal delegate void UpdateEventHandler(object sender, UpdateEventArgs e);
+	internal class NotifyEventArgs : System.EventArgs
 	{
 	}
-	internal class LNBKPPLBPOIIKGHMPNBOFGHGAFIKNBIGLGGF : System.EventArgs
+	internal class UpdateEventArgs : System.EventArgs
 	{
 	}
 }
