@@ -126,7 +126,7 @@ namespace Megaget
         }
 
         // The plain download: the URL's file into the data folder.
-        protected void KDLEPIKOODFGIODCFKMFJCKPJCPHBOHFACGB()
+        protected void m_PlainDownload()
         {
             try
             {

@@ -22,7 +22,7 @@ namespace MegaDownloaderAdvanced.Downloaders
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void m_go(object state)
         {
-            KDLEPIKOODFGIODCFKMFJCKPJCPHBOHFACGB();
+            m_PlainDownload();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CheckLinks(Dictionary<string, LinkInfo> links)
