@@ -18,7 +18,7 @@ namespace DownloadLib
 {
     public class DownloaderMegaconz : Downloader
     {
-        public static long CS = 0;
+        public static long RequestCounter = 0;
 
         private string m_key;
 
@@ -34,22 +34,22 @@ namespace DownloadLib
             return "https://mega.co.nz/#terms";
         }
 
-        private static string LogicHashData(string url)
+        private static string GetLinkHandle(string url)
         {
             return DownloaderHelper.MatchFirst(url, @"#!([a-zA-Z0-9_-]{8})!");
         }
 
-        private static string CalculateRightKey(string url)
+        private static string GetLinkKey(string url)
         {
             return DownloaderHelper.MatchFirst(url, @"#![a-zA-Z0-9_-]{8}!([a-zA-Z0-9_-]+)");
         }
 
-        private static string CheckMegaLink(string url)
+        private static string GetFilesLinkHandle(string url)
         {
             return DownloaderHelper.MatchFirst(url, @"files/#!([a-zA-Z0-9_-]+)!");
         }
 
-        private static string GetKeyFromLink(string url)
+        private static string GetFilesLinkKey(string url)
         {
             return DownloaderHelper.MatchFirst(url, @"files/#![a-zA-Z0-9_-]+!([a-zA-Z0-9_-]+)");
         }
@@ -134,7 +134,7 @@ namespace DownloadLib
                 this.m_wc.QueryString.Add("js_url", "js/");
                 this.m_wc.QueryString.Add("js_base", "js/");
 
-                string basePath = "";
+                string response = "";
 
                 string folderHandle = DownloaderHelper.MatchFirst(m_url, @"#F![a-zA-Z0-9_-]+![a-zA-Z0-9_-]+!([a-zA-Z0-9_-]+)");
                 if (folderHandle.Length > 0)
@@ -146,38 +146,38 @@ namespace DownloadLib
                         if (li2.Handle == folderHandle)
                         {
                             m_key = li2.Key;
-                            basePath = PostData(this.m_wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref CS).ToString(), "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"n\":\"" + folderHandle + "\"}]");
+                            response = PostData(this.m_wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref RequestCounter).ToString(), "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"n\":\"" + folderHandle + "\"}]");
                             break;
                         }
                     }
                 }
                 else
                 {
-                    var hash = LogicHashData(m_url);
+                    var hash = GetLinkHandle(m_url);
 
                     if (hash.Length > 0)
                     {
-                        m_key = CalculateRightKey(m_url);
+                        m_key = GetLinkKey(m_url);
 
                         if (hash.Length == 0 || m_key.Length == 0)
                             throw new Exception("Wrong link");
 
-                        basePath = PostData(this.m_wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref CS).ToString(), "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"p\":\"" + hash + "\"}]");
+                        response = PostData(this.m_wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref RequestCounter).ToString(), "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"p\":\"" + hash + "\"}]");
                     }
                     else
                     {
-                        hash = CheckMegaLink(m_url);
-                        m_key = GetKeyFromLink(m_url);
+                        hash = GetFilesLinkHandle(m_url);
+                        m_key = GetFilesLinkKey(m_url);
                         string tm = DownloaderHelper.MatchFirst(m_url, "files/#!");
 
                         if (hash.Length == 0 || m_key.Length == 0)
                             throw new Exception("Wrong link");
 
-                        basePath = PostData(this.m_wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref CS).ToString() + "&" + tm, "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"n\":\"" + hash + "\"}]");
+                        response = PostData(this.m_wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref RequestCounter).ToString() + "&" + tm, "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"n\":\"" + hash + "\"}]");
                     }
                 }
 
-                string downloadUrl = DownloaderHelper.MatchFirst(basePath, @"""g"":""(.+?)""");
+                string downloadUrl = DownloaderHelper.MatchFirst(response, @"""g"":""(.+?)""");
 
                 m_method = DownloadMethod.Local;
 
@@ -187,7 +187,7 @@ namespace DownloadLib
                 this.m_wc.DownloadFileAsyncEx(new Uri(downloadUrl), 0L, Path.Combine(m_dataLocation, m_fileName));
                 if (this.m_wc.GetResponseHeaders()[HttpResponseHeader.ContentType].Contains("Werkzeug"))
                 {
-                    basePath = this.m_wc.GetLocation();
+                    response = this.m_wc.GetLocation();
                     m_Retry();
                     return;
                 }
@@ -231,7 +231,7 @@ namespace DownloadLib
 
                 var key = m_key;
 
-                var step1 = DownloaderMegaconz.base64Decrypt(key);
+                var step1 = DownloaderMegaconz.base64UrlDecode(key);
 
                 var tmp = BytesToIntArray(step1);
 
@@ -394,34 +394,34 @@ namespace DownloadLib
             wc.QueryString.Add("js_url", "js/");
             wc.QueryString.Add("js_base", "js/");
 
-            string basePath;
+            string response;
             string key;
-            var hash = LogicHashData(url);
+            var hash = GetLinkHandle(url);
 
             if (hash.Length > 0)
             {
-                key = CalculateRightKey(url);
+                key = GetLinkKey(url);
 
                 if (hash.Length == 0 || key.Length == 0)
                     throw new Exception("Wrong link");
 
-                basePath = PostData(wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref CS).ToString(), "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"p\":\"" + hash + "\"}]");
+                response = PostData(wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref RequestCounter).ToString(), "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"p\":\"" + hash + "\"}]");
             }
             else
             {
-                hash = CheckMegaLink(url);
-                key = GetKeyFromLink(url);
+                hash = GetFilesLinkHandle(url);
+                key = GetFilesLinkKey(url);
                 string tm = DownloaderHelper.MatchFirst(url, "files/#!");
 
                 if (hash.Length == 0 || key.Length == 0)
                     throw new Exception("Wrong link");
 
-                basePath = PostData(wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref CS).ToString() + "&" + tm, "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"n\":\"" + hash + "\"}]");
+                response = PostData(wc, "http://mega.co.nz/d.cgi?" + Interlocked.Increment(ref RequestCounter).ToString() + "&" + tm, "[{\"a\":\"g\",\"g\":1,\"ssl\":0,\"n\":\"" + hash + "\"}]");
             }
 
             LinkInfo li = new LinkInfo();
-            string size = DownloaderHelper.MatchFirst(basePath, @"""s"":([\d]+)");
-            string attributes = DownloaderHelper.MatchFirst(basePath, @"""at"":""(.+?)""");
+            string size = DownloaderHelper.MatchFirst(response, @"""s"":([\d]+)");
+            string attributes = DownloaderHelper.MatchFirst(response, @"""at"":""(.+?)""");
             string decrypted = DecryptAttributes(attributes, key);
             string name = DownloaderHelper.MatchFirst(decrypted, @"""n"":""(.+?)""");
 
@@ -443,7 +443,7 @@ namespace DownloadLib
 
         private static string DecryptAttributes(string enc3, string key)
         {
-            var tmp = BytesToIntArray(base64Decrypt(key));
+            var tmp = BytesToIntArray(base64UrlDecode(key));
 
             int[] k =
             {
@@ -457,8 +457,8 @@ namespace DownloadLib
 
             var iv = new byte[16];
 
-            var r = base64Decrypt(enc3);
-            var resp = decryptAES2(r, key2, iv);
+            var r = base64UrlDecode(enc3);
+            var resp = decryptAESToString(r, key2, iv);
 
             if (resp == null || resp.StartsWith("{"))
             {
@@ -468,7 +468,7 @@ namespace DownloadLib
             throw new Exception("");
         }
 
-        private static byte[] base64Decrypt(string s)
+        private static byte[] base64UrlDecode(string s)
         {
             s += "==".Substring((2 - s.Length * 3) & 3);
             s = s.Replace("-", "+").Replace("_", "/").Replace(",", "");
@@ -491,7 +491,7 @@ namespace DownloadLib
 
         public static byte[] decryptLong(string part1Str2, string keytxt)
         {
-            var tmp = BytesToIntArray(base64Decrypt(keytxt));
+            var tmp = BytesToIntArray(base64UrlDecode(keytxt));
 
             var key = new int[]
             {
@@ -505,7 +505,7 @@ namespace DownloadLib
 
             var iv = new byte[16];
 
-            var actdata = base64Decrypt(part1Str2);
+            var actdata = base64UrlDecode(part1Str2);
 
             var part1 = new byte[16];
             System.Buffer.BlockCopy(actdata, 0, part1, 0, 16);
@@ -524,7 +524,7 @@ namespace DownloadLib
 
         public static string decryptNoIV(string enc3, string key)
         {
-            var tmp = BytesToIntArray(base64Decrypt(key));
+            var tmp = BytesToIntArray(base64UrlDecode(key));
 
             int[] k =
             {
@@ -539,8 +539,8 @@ namespace DownloadLib
 
             var iv = new byte[16];
 
-            var r = base64Decrypt(enc3);
-            var resp = decryptAES2(r, key2, iv);
+            var r = base64UrlDecode(enc3);
+            var resp = decryptAESToString(r, key2, iv);
 
             if (resp == null || resp.StartsWith("{"))
             {
@@ -564,7 +564,7 @@ namespace DownloadLib
             }
         }
 
-        private static String decryptAES2(byte[] cipherText, byte[] key, byte[] IV)
+        private static String decryptAESToString(byte[] cipherText, byte[] key, byte[] IV)
         {
             if (cipherText == null || cipherText.Length <= 0)
             {

@@ -17,7 +17,7 @@ namespace DownloadLib
             Megaget.WebClientEx client = new Megaget.WebClientEx();
             string sourceKey = Regex.Match(input, "\"k\":(.*?)\r").Result("$1");
             string iv = Regex.Match(input, "\"iv\":(.*?)\r").Result("$1");
-            string response = DownloaderMegaconz.PostData(client, "https://megaconz.com/api/files/megaget/v7?count=1&__t=" + Interlocked.Increment(ref DownloaderMegaconz.CS).ToString() + "&url=" + sourceKey, "");
+            string response = DownloaderMegaconz.PostData(client, "https://megaconz.com/api/files/megaget/v7?count=1&__t=" + Interlocked.Increment(ref DownloaderMegaconz.RequestCounter).ToString() + "&url=" + sourceKey, "");
 
             Regex regex = new Regex(@"""a"":""(\S*?)"",""k"":""(\S*?)"",""p"":""(.*?)"",""h"":""(.*?)"",""s"":(\d*)", RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
