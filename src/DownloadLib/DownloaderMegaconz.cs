@@ -77,7 +77,7 @@ namespace DownloadLib
                     }
                     catch (WebException e)
                     {
-                        if ((int)(((System.Net.HttpWebResponse)e.Response).StatusCode) == (int)500)
+                        if (((HttpWebResponse)e.Response).StatusCode == HttpStatusCode.InternalServerError)
                         {
                             internalServerErrorRetry++;
                             if (internalServerErrorRetry < 20)
@@ -201,7 +201,7 @@ namespace DownloadLib
 
         protected void m_wc_LocalDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            if (e.Cancelled == true || e.Error != null)
+            if (e.Cancelled || e.Error != null)
             {
                 m_wc_DownloadFileCompleted(sender, e);
                 return;
@@ -227,13 +227,8 @@ namespace DownloadLib
                 }
 
                 var p = Path.Combine(m_dataLocation, m_fileName);
-                var p2 = Path.Combine(m_dataLocation, m_fileName) + ".mdpart.old";
 
-                var key = m_key;
-
-                var step1 = DownloaderMegaconz.base64UrlDecode(key);
-
-                var tmp = BytesToIntArray(step1);
+                var tmp = BytesToIntArray(base64UrlDecode(m_key));
 
                 int[] key2 = {
                                 tmp[0] ^ tmp[4],
@@ -533,9 +528,8 @@ namespace DownloadLib
                     tmp[2] ^ tmp[6],
                     tmp[3] ^ tmp[7],
             };
-            var k2 = k;
 
-            var key2 = IntArrayToBytes(k2);
+            var key2 = IntArrayToBytes(k);
 
             var iv = new byte[16];
 

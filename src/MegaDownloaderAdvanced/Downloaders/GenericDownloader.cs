@@ -31,14 +31,12 @@ namespace MegaDownloaderAdvanced.Downloaders
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool IsAvailable()
         {
-            bool flag = true;
-            return flag;
+            return true;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool RequiresAccount()
         {
-            bool flag = false;
-            return flag;
+            return false;
         }
     }
 }

@@ -28,7 +28,6 @@ namespace MegaDownloaderAdvanced.MegaApi
                 aes.Padding = PaddingMode.None;
                 aes.Key = key;
                 int blockSize = aes.BlockSize / 8;
-                byte[] nonceBytes = nonce;
 
                 using (var encryptor = aes.CreateEncryptor(aes.Key, aes.IV))
                 {
@@ -38,7 +37,7 @@ namespace MegaDownloaderAdvanced.MegaApi
                         byte[] keyStream = new byte[blockSize];
 
                         byte[] counterBlock = new byte[blockSize];
-                        nonceBytes.CopyTo(counterBlock, 0);
+                        nonce.CopyTo(counterBlock, 0);
                         byte[] counterBytes = BitConverter.GetBytes(counter);
                         Array.Reverse(counterBytes);
                         counterBytes.CopyTo(counterBlock, blockSize - 8);

@@ -62,14 +62,14 @@ namespace Megaget.Downloading {
 			return downloadedBytes;
 		}
 
-		private void SetRange(HttpURLConnection e, long from, long to) {
+		private void SetRange(HttpURLConnection request, long from, long to) {
 			String text;
 			if (to > 0) {
 				text = String.Format(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4140), from, to);
 			} else {
 				text = String.Format(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4116), from);
 			}
-			e.SetRequestProperty(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4170), text);
+			request.SetRequestProperty(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4170), text);
 		}
 
 		public void Start() {
@@ -89,8 +89,7 @@ namespace Megaget.Downloading {
 				return;
 			}
 			try {
-				URL uRL = connection.URL;
-				connection = (HttpURLConnection) uRL.OpenConnection();
+				connection = (HttpURLConnection) connection.URL.OpenConnection();
 				connection.InstanceFollowRedirects = true;
 				connection.RequestMethod = MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4184);
 				connection.SetRequestProperty(MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4194), MegaDownloaderAdvanced.Protection.StringDecryptor.GetString(4218));
@@ -205,9 +204,9 @@ namespace Megaget.Downloading {
 			}
 		}
 
-		private void ApplyHeaders(HttpURLConnection e) {
+		private void ApplyHeaders(HttpURLConnection request) {
 			foreach (string key in webClient.CustomHeaders) {
-				e.SetRequestProperty(key, ((NameValueCollection) webClient.CustomHeaders)[key]);
+				request.SetRequestProperty(key, webClient.CustomHeaders[key]);
 			}
 		}
 	}
